@@ -772,8 +772,8 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor
 			// Unregister the Proxied device
 			if ((this.m_szDeviceCoreName != "")&&(!this.m_fIsSSDevice))
 			{
-				this.m_szDeviceCoreName = "";
 				String szDeviceEventXML = m_szAddProxyXML.Replace(m_szIQ_CORE_NAME, m_szDeviceCoreName);
+				this.m_szDeviceCoreName = "";
 				szDeviceEventXML = szDeviceEventXML.Replace(m_szTRUE_FALSE, "False");
 				szDeviceEventXML = szDeviceEventXML.Replace(m_szMANUFSTRING, this.m_szManufStr);
 				szDeviceEventXML = szDeviceEventXML.Replace(m_szSERIALSTRING, this.m_szSerialNum);
