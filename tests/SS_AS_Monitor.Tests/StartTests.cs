@@ -33,21 +33,27 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor.Tests
 		public void SecondStartEndsAtOnceWhileTheFirstRuns()
 		{
 			string registry = Monitor.NewDir("registry"), tmp = Monitor.NewDir("tmp");
-			Process first = StartScript(registry, tmp);
+			Process first = StartScript(registry, tmp), second = null;
 			try
 			{
 				// the first has loaded its window and connected once it takes an event
 				string ev = Monitor.Write(Path.Combine(tmp, "smartsystems", "events"), "e.xml", "<Subsystem Name=\"x\" />");
 				Monitor.WaitFor(() => !File.Exists(ev));
 
-				Process second = StartScript(registry, tmp);
+				second = StartScript(registry, tmp);
 				Assert.True(second.WaitForExit(10000));
 				Assert.Equal(0, second.ExitCode);
 				Assert.False(first.HasExited);
 			}
 			finally
 			{
-				first.Kill();
+				foreach (Process monitor in new[] { first, second })
+				{
+					if (monitor != null && !monitor.HasExited)
+					{
+						monitor.Kill();
+					}
+				}
 			}
 		}
 	
