@@ -38,8 +38,9 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor.Tests
 				Registry.LocalMachine.CreateSubKey(AS_KEY).SetValue("Version", activeSyncVersion);
 				Registry.LocalMachine.CreateSubKey(AS_KEY + "\\AutoStartOnConnect");
 			}
-			Registry.LocalMachine.CreateSubKey("SOFTWARE\\Intermec\\SmartSystem").SetValue("SmartSystemPath", smartSystemPath ?? Install());
-			Registry.LocalMachine.CreateSubKey("SOFTWARE\\Intermec\\SmartSystem\\Server").SetValue("RootPath", smartSystemPath ?? Install());
+			smartSystemPath = smartSystemPath ?? Install();
+			Registry.LocalMachine.CreateSubKey("SOFTWARE\\Intermec\\SmartSystem").SetValue("SmartSystemPath", smartSystemPath);
+			Registry.LocalMachine.CreateSubKey("SOFTWARE\\Intermec\\SmartSystem\\Server").SetValue("RootPath", smartSystemPath);
 			if (start)
 			{
 				Start(listen);
