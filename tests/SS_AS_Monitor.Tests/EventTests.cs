@@ -64,7 +64,7 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor.Tests
 					.Invoke(bar, new object[] { new StatusBarPanelClickEventArgs(bar.Panels[0], MouseButtons.Left, 1, 0, 0) })));
 				Monitor.CloseMessageBox("ActiveSync Listen 2");
 
-				m.OnUi(() => { m.Field<Button>("btnHelp").PerformClick(); return 0; });
+				m.Form.Invoke(new Action(m.Field<Button>("btnHelp").PerformClick));
 				Assert.Equal(Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Intermec\\SmartSystem\\Server").GetValue("RootPath"), m.Field<string>("path"));
 			}
 		}

@@ -120,7 +120,13 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor.Tests
 
 		public void Check(params string[] boxes)
 		{
-			OnUi(() => Array.TrueForAll(boxes, box => Field<CheckBox>(box).Checked = true));
+			Form.Invoke(new Action(() =>
+			{
+				foreach (string box in boxes)
+				{
+					Field<CheckBox>(box).Checked = true;
+				}
+			}));
 		}
 
 		public void Close()
