@@ -210,6 +210,12 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor.Tests
 				Form.BeginInvoke(new Action(Form.Close));
 			}
 			m_UiThread?.Join(10000);
+			// Mono keeps a form that Application.Exit disposed in Load among the open forms, where the next
+			// Application.Exit in this process (Close on Disconnect) would fail on it; the program has one form
+			if (Form != null && Form.IsDisposed)
+			{
+				typeof(FormCollection).GetMethod("Remove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(System.Windows.Forms.Application.OpenForms, new object[] { Form });
+			}
 		}
 	}
 }

@@ -66,10 +66,6 @@ namespace Intermec.Application.SmartSystems.SS_AS_Monitor.Tests
 				m.Start(false);
 				Monitor.CloseMessageBox("Unable to open Connection to SmartSystems");
 				Monitor.WaitFor(() => m.Ended);
-				// Mono keeps the form that Application.Exit disposed in Load among the open forms, where the next
-				// Application.Exit in this process (Close on Disconnect) would fail on it; the program has one form
-				typeof(FormCollection).GetMethod("Remove", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-					.Invoke(System.Windows.Forms.Application.OpenForms, new object[] { m.Form });
 			}
 		}
 
